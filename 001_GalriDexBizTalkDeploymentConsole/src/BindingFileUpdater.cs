@@ -5,6 +5,7 @@ using System.Xml;
 
 using GalriDex.BizTalkDeployment.Core.Logging;
 using GalriDex.BizTalkDeployment.Core.Providers;
+using IStreamProvider = GalriDex.BizTalkDeployment.Core.Providers.IStreamProvider;
 
 namespace GalriDex.BizTalkDeployment.ConsoleApp
 {

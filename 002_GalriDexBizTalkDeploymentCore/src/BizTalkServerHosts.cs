@@ -1,0 +1,34 @@
+using System;
+using System.Management;
+using GalriDex.BizTalkDeployment.Core.Logging;
+
+namespace GalriDex.BizTalkDeployment.Core
+{
+    public class BizTalkServerHosts
+    {
+        private const int InProcessHostType = 1;
+        private const int RunningServiceState = 4;
+
+        private LogBase log;
+
+        public BizTalkServerHosts(LogBase log)
+        {
+            this.log = log;
+        }
+
+        // Isolated host instances, and ones not running, are left as they are.
+        public void StopAllInProcessHosts()
+        {
+            var searcher = new ManagementObjectSearcher(@"root\MicrosoftBizTalkServer", "SELECT * FROM MSBTS_HostInstance");
+            foreach (ManagementObject hostInstance in searcher.Get())
+            {
+                if (Convert.ToInt32(hostInstance["HostType"]) == InProcessHostType
+                    && Convert.ToInt32(hostInstance["ServiceState"]) == RunningServiceState)
+                {
+                    hostInstance.InvokeMethod("Stop", null);
+                    log.LogMessage("Stopped host instance: " + hostInstance["HostName"]);
+                }
+            }
+        }
+    }
+}
