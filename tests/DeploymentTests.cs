@@ -58,6 +58,7 @@ namespace GalriDex.BizTalkDeployment.Tests
                     "HISGateway.BindingInfo.xml", "Payments.BindingInfo.xml",
                     "Started send port: SendPaymentResponse", "Orchestration Started: GalriDex.Sample.Orchestrations.QueryAccount");
                 Assert.DoesNotContain("Error", scratch.Output.ToString());
+                Assert.DoesNotContain("ArchiveHost", scratch.Output.ToString());
                 Assert.True(File.Exists("GAC/GalriDex.Sample.Common.dll"));
 
                 string hosts = File.ReadAllText("MicrosoftBizTalkServer.xml");
