@@ -115,11 +115,6 @@ namespace Microsoft.BizTalk.ExplorerOM
     {
         internal BtsOrchestration(XmlElement element) : base(element) { }
 
-        public string FullName
-        {
-            get { return Element.GetAttribute("FullName"); }
-        }
-
         public OrchestrationStatus Status
         {
             set { Element.SetAttribute("Status", value.ToString()); }
