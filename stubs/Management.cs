@@ -47,11 +47,12 @@ namespace System.Management
             get { return element.GetAttribute(propertyName); }
         }
 
-        // Only a host instance's Stop is known: it sets ServiceState to 1 (stopped) and saves.
+        // Only a host instance's Stop and Start are known: they set ServiceState to 1 (stopped)
+        // or 4 (running) and save.
         public object InvokeMethod(string methodName, object[] args)
         {
-            if (methodName != "Stop") throw new NotSupportedException(methodName);
-            element.SetAttribute("ServiceState", "1");
+            if (methodName != "Stop" && methodName != "Start") throw new NotSupportedException(methodName);
+            element.SetAttribute("ServiceState", methodName == "Stop" ? "1" : "4");
             element.OwnerDocument.Save(stateFile);
             return 0;
         }

@@ -5,6 +5,7 @@ using System.Xml;
 using GalriDex.BizTalkDeployment.ConsoleApp;
 using GalriDex.BizTalkDeployment.Core;
 using GalriDex.BizTalkDeployment.Core.Logging;
+using GalriDex.BizTalkDeployment.Core.Providers;
 using Xunit;
 
 namespace GalriDex.BizTalkDeployment.Tests
@@ -68,14 +69,15 @@ namespace GalriDex.BizTalkDeployment.Tests
             var section = new XmlDocument();
             section.LoadXml(
                 "<bizTalkDeploymentParameters>" +
-                "<section name='Own'><RootPath>/own</RootPath><add key='BizTalkManagementDatabaseConnectionString' value='SERVER=own;Database=OwnDb' /></section>" +
-                "<section name='Shared'><Assemblies><Assembly bizTalkAssembly='true'>B.dll</Assembly><Assembly bizTalkAssembly='false'>G.dll</Assembly><Assembly>None.dll</Assembly></Assemblies></section>" +
+                "<section name='Own'><RootPath>/P &amp; P</RootPath><add key='BizTalkManagementDatabaseConnectionString' value='SERVER=own;Database=OwnDb' /></section>" +
+                "<section name='Shared'><Assemblies><Assembly bizTalkAssembly='true'>B&amp;C.dll</Assembly><Assembly bizTalkAssembly='false'>G.dll</Assembly><Assembly>None.dll</Assembly></Assemblies></section>" +
                 "</bizTalkDeploymentParameters>");
             var blocks = (DeploymentParametersCollection)new BizTalkDeploymentConfigSectionHandler().Create(null, null, section.DocumentElement);
 
             Assert.Equal("SERVER=own;Database=OwnDb", blocks["Own"].BizTalkManagementDatabaseConnectionString);
+            Assert.Equal("/P & P", blocks["Own"].RootPath);
             Assert.Equal(ConfigurationSettings.AppSettings["BizTalkManagementDatabaseConnectionString"], blocks["Shared"].BizTalkManagementDatabaseConnectionString);
-            Assert.Contains("BizTalkAssemblies: B.dll" + Environment.NewLine + "GacOnlyAssemblies: G.dll" + Environment.NewLine, blocks["Shared"].ToString());
+            Assert.Contains("BizTalkAssemblies: B&C.dll" + Environment.NewLine + "GacOnlyAssemblies: G.dll" + Environment.NewLine, blocks["Shared"].ToString());
         }
 
         [Fact]
@@ -119,6 +121,30 @@ namespace GalriDex.BizTalkDeployment.Tests
                 Assert.Contains("{ExecutePaymentsServerName}", File.ReadAllText(PaymentsBinding));
                 Assert.Empty(Directory.GetFiles(".", "*.backup", SearchOption.AllDirectories));
                 Assert.Equal(string.Empty, scratch.Output.ToString());
+            }
+        }
+
+        [Fact]
+        public void BindingFilesThatCannotBeBackedUpOrReadAreLeftAsTheyAre()
+        {
+            using (var scratch = new Scratch())
+            {
+                var parameters = new DeploymentParameters(".", "..", "", new string[0], new string[0], new[] { PaymentsBinding }, new string[0]);
+                var args = new DeploymentEventArgs(parameters, new ConsoleLog());
+                string original = File.ReadAllText(PaymentsBinding);
+                var handler = new DeploymentEventsHandler();
+                using (File.Open(Path.ChangeExtension(PaymentsBinding, ".backup"), FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                {
+                    handler.BeginDeploymentEventHandler(null, args);
+                }
+                handler.EndDeploymentEventHandler(null, args);
+                Assert.Equal(original, File.ReadAllText(PaymentsBinding));
+                Assert.Contains("Error backing up binding file: ", scratch.Output.ToString());
+
+                var updater = new BindingFileUpdater();
+                updater.Initialize(new FileStreamProvider("Missing.xml"), new ConsoleLog());
+                updater.Update();
+                Assert.False(File.Exists("Missing.xml"));
             }
         }
     }

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Configuration;
 using System.IO;
 using GalriDex.BizTalkDeployment.ConsoleApp;
@@ -56,13 +57,14 @@ namespace GalriDex.BizTalkDeployment.Tests
                     "Assembly=" + Path.GetFullPath("Assemblies/GalriDex.Sample.Orchestrations.dll"),
                     "import Server=(local) Database=BizTalkMgmtDb Binding=" + Path.GetFullPath("Bindings/GalriDex.Sample.Orchestrations.BindingInfo.xml"),
                     "HISGateway.BindingInfo.xml", "Payments.BindingInfo.xml",
-                    "Started send port: SendPaymentResponse", "Orchestration Started: GalriDex.Sample.Orchestrations.QueryAccount");
+                    "Started send port: SendPaymentResponse", "Orchestration Started: GalriDex.Sample.Orchestrations.QueryAccount",
+                    "Started host instance: BizTalkServerApplication", "Started host instance: PaymentsHost");
                 Assert.DoesNotContain("Error", scratch.Output.ToString());
                 Assert.DoesNotContain("ArchiveHost", scratch.Output.ToString());
                 Assert.True(File.Exists("GAC/GalriDex.Sample.Common.dll"));
 
                 string hosts = File.ReadAllText("MicrosoftBizTalkServer.xml");
-                Assert.Contains("HostName=\"PaymentsHost\" HostType=\"1\" ServiceState=\"1\"", hosts);
+                Assert.Contains("HostName=\"PaymentsHost\" HostType=\"1\" ServiceState=\"4\"", hosts);
                 Assert.Contains("HostName=\"BizTalkServerIsolatedHost\" HostType=\"2\" ServiceState=\"4\"", hosts);
                 string catalog = File.ReadAllText("BizTalkMgmtDb.xml");
                 Assert.DoesNotContain("Enlisted", catalog);
@@ -89,13 +91,28 @@ namespace GalriDex.BizTalkDeployment.Tests
                     "Removed send port: SendQueryToHISGateway", "Removed receive port: ReceivePaymentConfirmations",
                     "remove Server=(local) Database=BizTalkMgmtDb Assembly=" + Path.GetFullPath("Assemblies/GalriDex.Sample.Orchestrations.dll") + " Uninstall=True",
                     "Assembly=" + Path.GetFullPath("Assemblies/GalriDex.Sample.Schemas.dll"),
-                    "Removed from the GAC: ", "Removed send port: SendPaymentResponse", "Removed receive port: ReceivePaymentRequests");
+                    "Removed from the GAC: ", "Removed send port: SendPaymentResponse", "Removed receive port: ReceivePaymentRequests",
+                    "Started host instance: PaymentsHost");
                 Assert.False(File.Exists("GAC/GalriDex.Sample.Common.dll"));
 
                 string catalog = File.ReadAllText("BizTalkMgmtDb.xml");
                 Assert.Contains("Status=\"Unenlisted\"", catalog);
                 Assert.DoesNotContain("Enlisted\"", catalog);
                 Assert.DoesNotContain("Port", catalog);
+            }
+        }
+
+        [Fact]
+        public void AFailedStepStillStartsTheHostsAndRestoresTheBindingFiles()
+        {
+            using (var scratch = new Scratch())
+            {
+                File.Delete("../BTSDeploy.exe");
+                Assert.Throws<Win32Exception>(() => SampleController(Sample).Deploy());
+
+                Assert.Contains("HostName=\"PaymentsHost\" HostType=\"1\" ServiceState=\"4\"", File.ReadAllText("MicrosoftBizTalkServer.xml"));
+                Assert.Contains("{RootInstallDirectory}", File.ReadAllText("Bindings/GalriDex.Sample.Orchestrations.BindingInfo.xml"));
+                Assert.Empty(Directory.GetFiles(".", "*.backup", SearchOption.AllDirectories));
             }
         }
 

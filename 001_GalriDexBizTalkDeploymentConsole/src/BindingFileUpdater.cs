@@ -48,10 +48,10 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 			BindingFilePlaceholderValues placeholderValues = new BindingFilePlaceholderValues();
 			
 			// Read, replace, and save run in that order on one shared contents field; if the read
-			// fails, contents stays null, replacements are skipped, and null is written back.
+			// fails, contents stays null, replacements are skipped, and the file is not written.
 			GetBindingFileContents();
 			placeholderValues.EnumerateSubstituteValues(new BindingFilePlaceholderValues.EnumeratePlaceholderValuesHandler(ReplacePlaceholderWithValue));
-			SaveBindingFileContents();
+			if (contents != null) SaveBindingFileContents();
 		}
 
 		/// <summary>

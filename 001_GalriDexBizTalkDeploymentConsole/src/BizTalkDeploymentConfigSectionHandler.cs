@@ -39,9 +39,8 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 			// own.
 			string defaultConnectionString = ConfigurationSettings.AppSettings.Get("BizTalkManagementDatabaseConnectionString");
 
-			// Every child node, including comments or whitespace if present, is treated as a
-			// parameter block.
-			foreach (XmlNode block in section.ChildNodes)
+			// Every child element is a parameter block; comments and whitespace are passed over.
+			foreach (XmlNode block in section.SelectNodes("*"))
 			{
 				// A block without a name attribute is stored under the empty string.
 				string name = GetNodeValue(block, "./@name");
@@ -75,10 +74,9 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 		private string GetNodeValue(XmlNode section, string xPath)
 		{
 			XmlNode node = section.SelectSingleNode(xPath);
-			// InnerXml is used, so escaped characters in the value stay escaped, for example
-			// "&amp;".
-			if (node == null || node.InnerXml.Length == 0) return string.Empty;
-			return node.InnerXml;
+			// InnerText reads an escaped character as what it stands for: "&amp;" as "&".
+			if (node == null || node.InnerText.Length == 0) return string.Empty;
+			return node.InnerText;
 		}
 
 		/// <summary>
@@ -94,7 +92,9 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 			string[] strings = new string[nodes.Count];
 			for (int index = 0; index < nodes.Count; index++)
 			{
-				strings[index] = nodes[index].InnerXml;
+				// A RecursivePath element is handed on as markup; a plain path as its text, so
+				// "&amp;" reads as "&".
+				strings[index] = nodes[index].FirstChild is XmlElement ? nodes[index].InnerXml : nodes[index].InnerText;
 			}
 
 			return strings;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 
 using GalriDex.BizTalkDeployment.Core;
@@ -12,6 +13,7 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 	public class DeploymentEventsHandler
 	{
 		private DeploymentEventArgs deploymentEventArgs;
+		private ArrayList backedUpBindingFiles;
 
 		#region Start/End Deployment Events
 		/// <summary>
@@ -22,6 +24,7 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 		public void BeginDeploymentEventHandler(object sender, DeploymentEventArgs args) 
 		{
 			deploymentEventArgs = args;
+			backedUpBindingFiles = new ArrayList();
 			// The backup must come before the update so it holds the placeholders, not substituted
 			// values.
 			BackupOriginalBindingFiles();
@@ -72,6 +75,7 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 				// "Ports.xml" becomes "Ports.backup". Two binding files that differ only by
 				// extension would share one backup. An existing backup is overwritten.
 				File.Copy(bindingFilePath, Path.ChangeExtension(bindingFilePath, ".backup"), true);
+				backedUpBindingFiles.Add(bindingFilePath);
 			}
 			catch (Exception ex) 
 			{
@@ -87,6 +91,8 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 		/// <param name="bindingFilePath">Binding file to restore</param>
 		private void RestoreBindingFile(string bindingFilePath) 
 		{
+			// A file whose backup failed was left as it was, and another run's backup may stand there.
+			if (!backedUpBindingFiles.Contains(bindingFilePath)) return;
 			try 
 			{
 				string backupFile = Path.ChangeExtension(bindingFilePath, ".backup");
@@ -115,6 +121,9 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 		/// <param name="bindingFilePath">Binding file path</param>
 		private void UpdateBindingFile(string bindingFilePath) 
 		{
+			// A file whose backup failed keeps its placeholders, as the restore could not bring
+			// them back.
+			if (!backedUpBindingFiles.Contains(bindingFilePath)) return;
 			BindingFileUpdater bindingFile = new BindingFileUpdater();
 			// Each file gets a new updater, so no contents carry over between files.
 			bindingFile.Initialize(new FileStreamProvider(bindingFilePath), deploymentEventArgs.Log);

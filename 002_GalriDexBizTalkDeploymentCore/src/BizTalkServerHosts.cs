@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Management;
 using GalriDex.BizTalkDeployment.Core.Logging;
 
@@ -10,6 +11,7 @@ namespace GalriDex.BizTalkDeployment.Core
         private const int RunningServiceState = 4;
 
         private LogBase log;
+        private List<ManagementObject> stoppedHosts = new List<ManagementObject>();
 
         public BizTalkServerHosts(LogBase log)
         {
@@ -26,8 +28,19 @@ namespace GalriDex.BizTalkDeployment.Core
                     && Convert.ToInt32(hostInstance["ServiceState"]) == RunningServiceState)
                 {
                     hostInstance.InvokeMethod("Stop", null);
+                    stoppedHosts.Add(hostInstance);
                     log.LogMessage("Stopped host instance: " + hostInstance["HostName"]);
                 }
+            }
+        }
+
+        // Starts again the host instances that StopAllInProcessHosts stopped.
+        public void StartStoppedHosts()
+        {
+            foreach (ManagementObject hostInstance in stoppedHosts)
+            {
+                hostInstance.InvokeMethod("Start", null);
+                log.LogMessage("Started host instance: " + hostInstance["HostName"]);
             }
         }
     }

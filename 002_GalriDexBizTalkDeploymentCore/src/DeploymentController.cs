@@ -30,26 +30,33 @@ namespace GalriDex.BizTalkDeployment.Core
 
         public void Deploy()
         {
-            // No step here is wrapped in try, so an exception from any step propagates and
-            // EndDeploy is never raised.
+            // An exception from any step propagates, after the hosts are started again and
+            // EndDeploy is raised.
             OnBeginDeploy(new DeploymentEventArgs(deploymentParameters, log));
 
-            // In-process hosts are stopped before any change; this method never restarts them.
-            new BizTalkServerHosts(log).StopAllInProcessHosts();
+            // In-process hosts are stopped before any change and started again after the last.
+            var hosts = new BizTalkServerHosts(log);
+            try
+            {
+                hosts.StopAllInProcessHosts();
 
-            var assembliesDeploymentManager = new AssembliesDeploymentManager(deploymentParameters, log);
-            assembliesDeploymentManager.Deploy();
+                var assembliesDeploymentManager = new AssembliesDeploymentManager(deploymentParameters, log);
+                assembliesDeploymentManager.Deploy();
 
-            var portsDeploymentManager = new PortsDeploymentManager(deploymentParameters, log);
-            // Every port is bound before any is readied, and orchestrations start only after both.
-            portsDeploymentManager.BindAllPorts();
+                var portsDeploymentManager = new PortsDeploymentManager(deploymentParameters, log);
+                // Every port is bound before any is readied, and orchestrations start only after both.
+                portsDeploymentManager.BindAllPorts();
 
-            portsDeploymentManager.ReadyAllPorts();
+                portsDeploymentManager.ReadyAllPorts();
 
-            var orchestrationsDeploymentManager = new OrchestrationsDeploymentManager(deploymentParameters, log);
-            orchestrationsDeploymentManager.StartAllOrchestrations();
-
-            OnEndDeploy(new DeploymentEventArgs(deploymentParameters, log));
+                var orchestrationsDeploymentManager = new OrchestrationsDeploymentManager(deploymentParameters, log);
+                orchestrationsDeploymentManager.StartAllOrchestrations();
+            }
+            finally
+            {
+                hosts.StartStoppedHosts();
+                OnEndDeploy(new DeploymentEventArgs(deploymentParameters, log));
+            }
         }
 
         private void OnBeginDeploy(DeploymentEventArgs args)
@@ -80,23 +87,31 @@ namespace GalriDex.BizTalkDeployment.Core
         {
             OnBeginUndeploy(new DeploymentEventArgs(deploymentParameters, log));
 
-            // Teardown order is orchestrations first, then non-assembly ports, then assemblies.
-            new BizTalkServerHosts(log).StopAllInProcessHosts();
+            // Teardown order is orchestrations first, then non-assembly ports, then assemblies;
+            // the hosts stopped are started again, and EndUndeploy raised, however it ends.
+            var hosts = new BizTalkServerHosts(log);
+            try
+            {
+                hosts.StopAllInProcessHosts();
 
-            var orchestrationsDeploymentManager = new OrchestrationsDeploymentManager(deploymentParameters, log);
-            orchestrationsDeploymentManager.UnenlistAllOrchestrations();
+                var orchestrationsDeploymentManager = new OrchestrationsDeploymentManager(deploymentParameters, log);
+                orchestrationsDeploymentManager.UnenlistAllOrchestrations();
 
-            var portsDeploymentManager = new PortsDeploymentManager(deploymentParameters, log);
-            portsDeploymentManager.UnbindNonAssemblyPorts();
+                var portsDeploymentManager = new PortsDeploymentManager(deploymentParameters, log);
+                portsDeploymentManager.UnbindNonAssemblyPorts();
 
-            var assembliesDeploymentManager = new AssembliesDeploymentManager(deploymentParameters, log);
-            assembliesDeploymentManager.Undeploy();
+                var assembliesDeploymentManager = new AssembliesDeploymentManager(deploymentParameters, log);
+                assembliesDeploymentManager.Undeploy();
 
-            // Assembly ports are unbound only after the assemblies are gone, reusing the same
-            // ports manager.
-            portsDeploymentManager.UnbindAssemblyPorts();
-
-            OnEndUndeploy(new DeploymentEventArgs(deploymentParameters, log));
+                // Assembly ports are unbound only after the assemblies are gone, reusing the same
+                // ports manager.
+                portsDeploymentManager.UnbindAssemblyPorts();
+            }
+            finally
+            {
+                hosts.StartStoppedHosts();
+                OnEndUndeploy(new DeploymentEventArgs(deploymentParameters, log));
+            }
         }
     }
 }
