@@ -110,9 +110,8 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 		/// <returns>Directory path w/o directory separator</returns>
 		private string StripDirectorySeparatorFromEndOfPath(string path)
 		{
-			string replacementValue = path;
 			// Only one trailing separator is removed: "C:\Dir\\" becomes "C:\Dir\".
-			if (replacementValue.EndsWith(Path.DirectorySeparatorChar.ToString())) 
+			if (path.EndsWith(Path.DirectorySeparatorChar.ToString())) 
 			{
 				return path.Substring(0, path.Length - 1);
 			} 
