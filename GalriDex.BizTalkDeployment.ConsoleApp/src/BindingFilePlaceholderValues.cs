@@ -124,13 +124,13 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 		/// <summary>
 		/// Gets the value for the specified placeholder.
 		/// </summary>
-		public string this[string index] 
+		public string this[string key] 
 		{
 			get 
 			{
 				// An unknown key yields an empty string rather than throwing or returning null.
-				if (!defaultReplacementValues.Contains(index)) return string.Empty;
-				return GetPlaceholderValue(index, defaultReplacementValues[index].ToString());
+				if (!defaultReplacementValues.Contains(key)) return string.Empty;
+				return GetPlaceholderValue(key, defaultReplacementValues[key].ToString());
 			}
 		}
 	}
