@@ -56,11 +56,15 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 		}
 
 		/// <summary>
-		/// Restores binding files back to their original contents with placeholders.
+		/// Restores backed-up binding files back to their original contents with placeholders.
 		/// </summary>
 		private void RestoreOriginalBindingFiles() 
 		{
-			deploymentEventArgs.DeploymentParameters.EnumerateAllBindingFiles(new DeploymentParameters.EnumerateParameterHandler(RestoreBindingFile));
+			// A file whose backup failed was left as it was, and another run's backup may stand there.
+			foreach (string bindingFilePath in backedUpBindingFiles)
+			{
+				RestoreBindingFile(bindingFilePath);
+			}
 		}
 
 		/// <summary>
@@ -91,8 +95,6 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 		/// <param name="bindingFilePath">Binding file to restore</param>
 		private void RestoreBindingFile(string bindingFilePath) 
 		{
-			// A file whose backup failed was left as it was, and another run's backup may stand there.
-			if (!backedUpBindingFiles.Contains(bindingFilePath)) return;
 			try 
 			{
 				string backupFile = Path.ChangeExtension(bindingFilePath, ".backup");
@@ -108,11 +110,16 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 		}
 
 		/// <summary>
-		/// Loops through each binding file and updates the placeholders.
+		/// Loops through each backed-up binding file and updates the placeholders.
 		/// </summary>
 		private void UpdateAllBindingFiles() 
 		{
-			deploymentEventArgs.DeploymentParameters.EnumerateAllBindingFiles(new DeploymentParameters.EnumerateParameterHandler(UpdateBindingFile));
+			// A file whose backup failed keeps its placeholders, as the restore could not bring
+			// them back.
+			foreach (string bindingFilePath in backedUpBindingFiles)
+			{
+				UpdateBindingFile(bindingFilePath);
+			}
 		}
 
 		/// <summary>
@@ -121,9 +128,6 @@ namespace GalriDex.BizTalkDeployment.ConsoleApp
 		/// <param name="bindingFilePath">Binding file path</param>
 		private void UpdateBindingFile(string bindingFilePath) 
 		{
-			// A file whose backup failed keeps its placeholders, as the restore could not bring
-			// them back.
-			if (!backedUpBindingFiles.Contains(bindingFilePath)) return;
 			BindingFileUpdater bindingFile = new BindingFileUpdater();
 			// Each file gets a new updater, so no contents carry over between files.
 			bindingFile.Initialize(new FileStreamProvider(bindingFilePath), deploymentEventArgs.Log);
